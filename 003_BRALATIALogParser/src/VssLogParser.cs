@@ -178,11 +178,8 @@ namespace BRALATIA.LogParser
 				
 				for(int i = 0; i < usersPath.Length; i++)
 				{
-					// Only the last backslash-separated part is kept. If a path has no backslash
-					// its slot stays null.
-					int index = usersPath[i].LastIndexOf("\\");
-					if( index > -1)
-						users[i] = usersPath[i].Substring(index + 1);
+					// The folder's own name is kept, whichever separator the system uses.
+					users[i] = Path.GetFileName(usersPath[i]);
 				}
 				return users;
 			}
@@ -285,7 +282,7 @@ namespace BRALATIA.LogParser
 				entry.Version = int.Parse(match.Groups[2].Value);
 				entry.User = match.Groups[3].Value;
 				entry.Action = match.Groups[6].Value;
-				entry.Comment = match.Groups[8].Value;
+				entry.Comment = match.Groups[9].Value;
 				entry.VssName = _name;
 				// Date is the time the entry was parsed. The journal's own date and time strings
 				// go into VssDateTime unchanged.
@@ -332,7 +329,7 @@ namespace BRALATIA.LogParser
 			regexPattern += "Time:\\s+(.+?)\\r\\n";		// time           Time:   5:28p
 			regexPattern += "([^\\r]*)\\r\\n";			// action
 			// The comment is lazy, so it stops at the first CR LF that is followed by the closing
-			// blank line. Group 8 holds the comment text, and it is empty when the Comment line is
+			// blank line. Group 9 holds the comment text, and it is empty when the Comment line is
 			// absent.
 			regexPattern += "(Comment:\\s+(([\\s\\S]+?)\\r\\n))?";// comment           Comment: Checked //out... 
 			regexPattern += "\r\n";						// space

@@ -14,6 +14,7 @@ namespace BRALATIAConfig
 		private static string _baseDirectory = System.Windows.Forms.Application.StartupPath;
 		private static string _licenseFile = Path.Combine(_baseDirectory, "VSSActionLicense.xml");	
 		private static string _backupLicenseFile = Path.Combine(_baseDirectory, "VSSActionLicense_old.xml");	
+		private static string _baseDllFile = Path.Combine(_baseDirectory, "Bralatia.WinService.EXE");
 		private System.Windows.Forms.Button buttonOK;
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.Button buttonLicense;
@@ -280,6 +281,7 @@ namespace BRALATIAConfig
 		private void FormAbout_Load(object sender, System.EventArgs e)
 		{
 			_licenseMgr = new BRALATIA.Framework.LicenseMgr(_licenseFile);
+			_licenseMgr.HandleMagicToken(_baseDllFile);
 			ShowLicenseInfo(_licenseMgr);			
 			LoadVSSUsers();
 			UpdateUI();
@@ -338,6 +340,7 @@ namespace BRALATIAConfig
 					// The copied file is validated from the chosen path, not the installed copy;
 					// both hold the same content after UpdateLicenseFile succeeds.
 					BRALATIA.Framework.LicenseMgr NewLicense = new BRALATIA.Framework.LicenseMgr(NewLicenseFile);
+					NewLicense.HandleMagicToken(_baseDllFile);
 					if (NewLicense.ValidLicense)
 					{
 						MessageBox.Show(this, "New license file is imported successfully.", "VSSAction", MessageBoxButtons.OK, MessageBoxIcon.Information);	

@@ -1,7 +1,7 @@
 using VSSExp = VssExplorer;
 using BRALATIAConfig;
 using BRALATIA.Framework.Configuration;
-using BRALATIA.Framework.Configuration.Policy;
+using Query = BRALATIA.Framework.Configuration.Policy.Query;
 using BRALATIA.Framework.DataStore;
 
 namespace BRALATIAConfig
@@ -331,48 +331,36 @@ namespace BRALATIAConfig
 
       ListViewItem item = null;
 
-      VssAction e = VssAction.AllEvents;
+      VssAction e = VssAction.All;
 
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
 
-      e = VssAction.Create;
+      e = VssAction.Created;
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
 
-      e = VssAction.Add;
+      e = VssAction.Added;
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
 
-      e = VssAction.CheckIn;
+      e = VssAction.CheckedIn;
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
 
-      e = VssAction.PinVersion;
+      e = VssAction.Deleted;
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
 
-      e = VssAction.UnpinVersion;
+      e = VssAction.Destroyed;
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
 
-      e = VssAction.Delete;
+      e = VssAction.Renamed;
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
 
-      e = VssAction.Destroy;
-      item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
-      item.Tag = e;
-
-      e = VssAction.Rename;
-      item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
-      item.Tag = e;
-
-      e = VssAction.Share;
-      item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
-      item.Tag = e;
-
-      e = VssAction.Branch;
+      e = VssAction.Shared;
       item = listViewAction.Items.Add(VssActionString.ActionToString((int)e));
       item.Tag = e;
     }
@@ -395,7 +383,7 @@ namespace BRALATIAConfig
           // must run before this loop, or there are no items to check.
           int e = (int) listViewAction.Items[i].Tag;
           // An item is checked only when all of its bits are set in the query's Event mask. So
-          // AllEvents shows as checked only if the mask holds every bit that AllEvents holds.
+          // All shows as checked only if the mask holds every bit that All holds.
           listViewAction.Items[i].Checked = ((_query.Event & e) == e);
         }
 
@@ -509,19 +497,19 @@ namespace BRALATIAConfig
     #endregion
 
     #region listViewAcion_ItemCheck
-    // Check all checkboxes if AllEvents checkbox is checked.
+    // Check all checkboxes if All checkbox is checked.
     private void listViewAction_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
     {
-      // Checking AllEvents ticks every other item, but unchecking it clears nothing, so the other
+      // Checking All ticks every other item, but unchecking it clears nothing, so the other
       // items keep their state.
-      if (((int) listViewAction.Items[e.Index].Tag) == ((int) VssAction.AllEvents) &&
+      if (((int) listViewAction.Items[e.Index].Tag) == ((int) VssAction.All) &&
         e.NewValue == CheckState.Checked)
       {
         // Setting Checked here raises ItemCheck again for each item; those calls do not match
-        // AllEvents and only reach UpdateUI.
+        // All and only reach UpdateUI.
         for (int i = 0; i < listViewAction.Items.Count; ++i)
         {
-          if (((int) listViewAction.Items[i].Tag) != ((int) VssAction.AllEvents))
+          if (((int) listViewAction.Items[i].Tag) != ((int) VssAction.All))
           {
             listViewAction.Items[i].Checked = true;
           }

@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using BRALATIA.Framework.Configuration;
+using BRALATIA.Framework.DataStore;
+using BRALATIAConfig;
+using Xunit;
+
+namespace BralatiaTests
+{
+	public class ConfigToolTests : IDisposable
+	{
+		readonly string _dir = TestUtil.TempDir();
+		readonly BralatiaConfig _config;
+
+		public ConfigToolTests()
+		{
+			_config = TestUtil.ValidConfig(_dir);
+			User bob = new User();
+			bob.ID = 1002;
+			bob.FirstName = "Bob";
+			bob.LastName = "Ray";
+			bob.Email = "bob@example.com";
+			_config.Users = new User[] { _config.Users[0], bob };
+		}
+
+		public void Dispose()
+		{
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+				form.Dispose();
+		}
+
+		static string[] Rows(ListView list)
+		{
+			return list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text + "=" + i.SubItems[1].Text).ToArray();
+		}
+
+		[Fact]
+		public void PropertyListShowsReportAndQueryFields()
+		{
+			ReportListView list = new ReportListView();
+			list.BralatiaConfig = _config;
+			Report report = _config.Reports[0];
+			report.Day = 2;
+			report.Time = 9 * 3600 + 30 * 60;
+			report.Recipients = "1002;1001";
+			list.PopulateReportView(report);
+			Assert.Equal(new[] { "Name=weekly", "Service=mail", "Message Format=html", "Frequency=Weekly", "Day=Tuesday",
+				"Time=09:30:00", "Recipients=Ray, Bob; Lee, Ann" }, Rows(list));
+
+			list.ClearItems();
+			Policy.Query query = report.Policy.Queries[0];
+			query.Event = (int)(VssAction.CheckedIn | VssAction.Deleted);
+			list.PopulateQueryView(query);
+			Assert.Equal(new[] { "Name=q1", "VSS Database=db1", "Project=$/", "Recursive=False", "Events=Checked in; Deleted;" }, Rows(list));
+		}
+
+		[Fact]
+		public void ReportEditorWritesBackOnOkOnly()
+		{
+			Report report = _config.Reports[0];
+			ReportEditor editor = new ReportEditor();
+			editor.BralatiaConfig = _config;
+			editor.Report = report;
+			editor.Show();
+			TestUtil.Find<TextBox>(editor, "textBoxName").Text = "daily";
+			TestUtil.Find<ComboBox>(editor, "comboBoxFrequency").SelectedIndex = 1;
+			TestUtil.Find<DateTimePicker>(editor, "dateTimePickerTime").Value = DateTime.Today.AddHours(18);
+			ListView recipients = TestUtil.Find<ListView>(editor, "listViewRecipients");
+			recipients.Items[0].Checked = false;
+			recipients.Items[1].Checked = true;
+			TestUtil.Find<Button>(editor, "buttonCancel").PerformClick();
+			Assert.Equal("weekly", report.Name);
+			Assert.Equal("1001", report.Recipients);
+
+			editor = new ReportEditor();
+			editor.BralatiaConfig = _config;
+			editor.Report = report;
+			editor.Show();
+			TestUtil.Find<TextBox>(editor, "textBoxName").Text = "daily";
+			TestUtil.Find<ComboBox>(editor, "comboBoxFrequency").SelectedIndex = 1;
+			TestUtil.Find<DateTimePicker>(editor, "dateTimePickerTime").Value = DateTime.Today.AddHours(18);
+			TestUtil.Find<ListView>(editor, "listViewRecipients").Items[1].Checked = true;
+			TestUtil.Find<Button>(editor, "buttonOK").PerformClick();
+			Assert.Equal(DialogResult.OK, editor.DialogResult);
+			Assert.Equal("daily", report.Name);
+			Assert.Equal(ReportFrequency.Daily, report.Frequency);
+			Assert.Equal(18 * 3600, report.Time);
+			Assert.Equal("mail", report.ActiveService);
+			Assert.Equal("1001;1002", report.Recipients);
+		}
+
+		[Fact]
+		public void UserEditorRefusesMalformedAddress()
+		{
+			User user = _config.Users[0];
+			UserEditor editor = new UserEditor();
+			editor.User = user;
+			editor.Show();
+			TestUtil.Find<TextBox>(editor, "textBoxEmail").Text = "ann at example";
+			Assert.Equal(1, TestUtil.WithMessageBoxesClosed(() => TestUtil.Find<Button>(editor, "buttonOK").PerformClick()));
+			Assert.NotEqual(DialogResult.OK, editor.DialogResult);
+			Assert.Equal("ann@example.com", user.Email);
+		}
+
+		QueryEditor NewQueryEditor(Policy.Query query)
+		{
+			QueryEditor editor = new QueryEditor();
+			editor.BralatiaConfig = _config;
+			editor.Query = query;
+			editor.Show();
+			return editor;
+		}
+
+		[Fact]
+		public void QueryEditorChecksAndSavesTheEventMask()
+		{
+			Policy.Query query = _config.Reports[0].Policy.Queries[0];
+			query.Event = (int)(VssAction.CheckedIn | VssAction.Deleted);
+			QueryEditor editor = NewQueryEditor(query);
+			ListView actions = TestUtil.Find<ListView>(editor, "listViewAction");
+			Assert.Equal(new[] { "Checked in", "Deleted" }, actions.CheckedItems.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+			actions.Items.Cast<ListViewItem>().First(i => i.Text == "Added").Checked = true;
+			actions.Items.Cast<ListViewItem>().First(i => i.Text == "Deleted").Checked = false;
+			TestUtil.Find<Button>(editor, "buttonOK").PerformClick();
+			Assert.Equal((int)(VssAction.CheckedIn | VssAction.Added), query.Event);
+		}
+
+		[Fact]
+		public void ExplorerSelectionFillsTheQueryProject()
+		{
+			File.WriteAllText(Path.Combine(_dir, "journal.txt"), TestUtil.JournalEntry("$/Proj/src/a.cs", 3, "alice", "Checked in", null));
+			File.WriteAllText(Path.Combine(_dir, "srcsafe.ini"), "Data_Path = data\r\nJournal_File = journal.txt\r\n");
+			QueryEditor editor = NewQueryEditor(_config.Reports[0].Policy.Queries[0]);
+			TestUtil.Find<Button>(editor, "buttonBrowse").PerformClick();
+			VssExplorer.VssExp explorer = editor.VssExp;
+			TreeView tree = explorer.Controls.OfType<TreeView>().First();
+			tree.SelectedNode = tree.Nodes[0].Nodes[0].Nodes[0];
+			explorer.Controls.OfType<Button>().First().PerformClick();
+			Assert.Equal("$/Proj/src", TestUtil.Find<TextBox>(editor, "textBoxProject").Text);
+		}
+
+		[Fact]
+		public void WinServiceInstallsQueriesAndUninstallsThroughSc()
+		{
+			string path = Environment.GetEnvironmentVariable("PATH");
+			Environment.SetEnvironmentVariable("PATH", Path.Combine(TestUtil.BinDir, "..", "stubs") + Path.PathSeparator + path);
+			Environment.SetEnvironmentVariable("SC_STUB_DIR", _dir);
+			try
+			{
+				Assert.True(WinService.Install());
+				Assert.False(WinService.Install());
+				Assert.False(WinService.IsRuning());
+				Assert.True(WinService.UnInstall());
+				Assert.False(WinService.UnInstall());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PATH", path);
+				Environment.SetEnvironmentVariable("SC_STUB_DIR", null);
+			}
+		}
+	}
+}
