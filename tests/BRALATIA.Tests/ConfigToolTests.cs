@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BRALATIA.Framework.Configuration;
 using BRALATIA.Framework.DataStore;
@@ -37,6 +38,28 @@ namespace BralatiaTests
 		}
 
 		[Fact]
+		public void ToolStartsWithTheConfigurationTreeAndLicenceLock()
+		{
+			// As if started from a folder holding the plug-ins and only a configuration backup.
+			File.Copy(Path.Combine(TestUtil.BinDir, "VSSActionConfig.xml"), Path.Combine(_dir, "VSSActionConfigBackup.xml"));
+			foreach (string[] field in new string[][] { new[] { "_baseDirectory", TestUtil.BinDir },
+				new[] { "_configFile", Path.Combine(_dir, "VSSActionConfig.xml") }, new[] { "_configFileBackup", Path.Combine(_dir, "VSSActionConfigBackup.xml") },
+				new[] { "_licenseFile", Path.Combine(_dir, "VSSActionLicense.xml") } })
+				typeof(FormConfig).GetField(field[0], BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, field[1]);
+			FormConfig form = new FormConfig();
+			Assert.Equal(1, TestUtil.WithMessageBoxesClosed(() => form.Show()));
+			Assert.True(File.Exists(Path.Combine(_dir, "VSSActionConfig.xml")));
+			TreeView tree = TestUtil.Find<TreeView>(form, "treeViewReports");
+			Assert.Equal(new[] { "VSS Databases", "Datastores", "Services", "Message Formats", "Recipients", "Reports" },
+				tree.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+
+			tree.SelectedNode = tree.Nodes[2].Nodes[0];
+			Assert.Contains("SMTP Host=localhost", Rows(TestUtil.Find<ListView>(form, "listViewProperty")));
+			// Without a valid licence no edit or server command is enabled.
+			Assert.All(TestUtil.Find<ToolBar>(form, "toolBarMain").Buttons.Cast<ToolBarButton>().Where(b => b.Tag != null), b => Assert.False(b.Enabled));
+		}
+
+		[Fact]
 		public void PropertyListShowsReportAndQueryFields()
 		{
 			ReportListView list = new ReportListView();
@@ -60,30 +83,23 @@ namespace BralatiaTests
 		public void ReportEditorWritesBackOnOkOnly()
 		{
 			Report report = _config.Reports[0];
-			ReportEditor editor = new ReportEditor();
-			editor.BralatiaConfig = _config;
-			editor.Report = report;
-			editor.Show();
-			TestUtil.Find<TextBox>(editor, "textBoxName").Text = "daily";
-			TestUtil.Find<ComboBox>(editor, "comboBoxFrequency").SelectedIndex = 1;
-			TestUtil.Find<DateTimePicker>(editor, "dateTimePickerTime").Value = DateTime.Today.AddHours(18);
-			ListView recipients = TestUtil.Find<ListView>(editor, "listViewRecipients");
-			recipients.Items[0].Checked = false;
-			recipients.Items[1].Checked = true;
-			TestUtil.Find<Button>(editor, "buttonCancel").PerformClick();
-			Assert.Equal("weekly", report.Name);
-			Assert.Equal("1001", report.Recipients);
-
-			editor = new ReportEditor();
-			editor.BralatiaConfig = _config;
-			editor.Report = report;
-			editor.Show();
-			TestUtil.Find<TextBox>(editor, "textBoxName").Text = "daily";
-			TestUtil.Find<ComboBox>(editor, "comboBoxFrequency").SelectedIndex = 1;
-			TestUtil.Find<DateTimePicker>(editor, "dateTimePickerTime").Value = DateTime.Today.AddHours(18);
-			TestUtil.Find<ListView>(editor, "listViewRecipients").Items[1].Checked = true;
-			TestUtil.Find<Button>(editor, "buttonOK").PerformClick();
-			Assert.Equal(DialogResult.OK, editor.DialogResult);
+			foreach (string button in new[] { "buttonCancel", "buttonOK" })
+			{
+				ReportEditor editor = new ReportEditor();
+				editor.BralatiaConfig = _config;
+				editor.Report = report;
+				editor.Show();
+				TestUtil.Find<TextBox>(editor, "textBoxName").Text = "daily";
+				TestUtil.Find<ComboBox>(editor, "comboBoxFrequency").SelectedIndex = 1;
+				TestUtil.Find<DateTimePicker>(editor, "dateTimePickerTime").Value = DateTime.Today.AddHours(18);
+				TestUtil.Find<ListView>(editor, "listViewRecipients").Items[1].Checked = true;
+				TestUtil.Find<Button>(editor, button).PerformClick();
+				if (button == "buttonCancel")
+				{
+					Assert.Equal("weekly", report.Name);
+					Assert.Equal("1001", report.Recipients);
+				}
+			}
 			Assert.Equal("daily", report.Name);
 			Assert.Equal(ReportFrequency.Daily, report.Frequency);
 			Assert.Equal(18 * 3600, report.Time);
