@@ -51,10 +51,12 @@ namespace OpenSmtp.Mail
 				mail.IsBodyHtml = message.HtmlBody != null;
 				mail.Body = mail.IsBodyHtml ? message.HtmlBody : message.Body;
 
-				System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(Host, Port);
-				if (Username != null && Username != "")
-					client.Credentials = new NetworkCredential(Username, Password);
-				client.Send(mail);
+				using (System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(Host, Port))
+				{
+					if (Username != null && Username != "")
+						client.Credentials = new NetworkCredential(Username, Password);
+					client.Send(mail);
+				}
 			}
 		}
 	}
