@@ -369,8 +369,11 @@ namespace BRALATIA.EmailService
 			try
 			{
 				// Convert.ToInt32 throws FormatException for empty or non-numeric text and
-				// OverflowException beyond the Int32 range. Both are handled by the catch below.
+				// OverflowException beyond the Int32 range, and a number outside 1-65535 is refused
+				// the same way. All are handled by the catch below.
 				nPort = Convert.ToInt32(SMTPPort.Text);
+				if(nPort < 1 || nPort > 65535)
+					throw new OverflowException();
 			}
 			catch(Exception)
 			{

@@ -177,6 +177,7 @@ namespace BRALATIA.EmailService
 			string		recipientList = report.Recipients;
 			string[]	recipient =
 				recipientList.Split(new char[] { ';' });
+			bool		sent = false;
 
 			foreach (string email in recipient)
 			{
@@ -188,6 +189,7 @@ namespace BRALATIA.EmailService
 				{
 					message.To.Add(new EmailAddress(email));
 					client.SendMail(message);
+					sent = true;
 				}
 				catch (Exception e)
 				{
@@ -197,9 +199,9 @@ namespace BRALATIA.EmailService
 				}
 			}
 
-			// Returns true even when some or all sends failed. Per-recipient errors appear only in
-			// the event log.
-			return true;
+			// Returns true when the report reached at least one recipient. Per-recipient errors
+			// appear only in the event log.
+			return sent;
 		}
 	}
 }

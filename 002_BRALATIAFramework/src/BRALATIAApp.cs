@@ -19,7 +19,7 @@ namespace BRALATIA.Framework
 		#region DataMembers
 		static string _configFile = "VSSActionConfig.xml";
 		static string _licenseFile = "VSSActionLicense.xml";
-		static string _currentPath = null;
+		static string _currentPath = ".";
 
 		BRALATIA.Framework.Configuration.BralatiaConfig _config;
 		NameObjectCollection _vssDatabases;
@@ -377,9 +377,10 @@ namespace BRALATIA.Framework
 				}
 			}
 			// If any parser fails, Stop rolls back the timers and other parsers that were already
-			// started.
+			// started. The state is set to Started first, since Stop does nothing while it is Inited.
 			if(error)
 			{
+				this._appState = AppState.Started;
 				this.Stop();
 				BRALATIAEventLog.WriteEntry("Service stopped since error occurred", EventLogEntryType.Error );
 				return false;
@@ -509,6 +510,9 @@ namespace BRALATIA.Framework
 			while( true )
 			{
 				_moreReportEvent.WaitOne();
+				// Reset comes before the drain, so an item enqueued while draining sets the event
+				// again and is sent on the next pass.
+				_moreReportEvent.Reset();
 				ReportQueueData data = null;
 				while( (data = (ReportQueueData)_reportQueue.Dequeue() ) != null)
 				{
@@ -519,9 +523,6 @@ namespace BRALATIA.Framework
 						sp.SendReport( data.report, (Entry[])data.data, fp );
 					}
 				}	
-				// Reset follows the drain. An item enqueued between the last Dequeue and this
-				// Reset waits until the next Set.
-				_moreReportEvent.Reset();
 			}
 		}
 

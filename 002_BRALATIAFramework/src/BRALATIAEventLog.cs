@@ -112,9 +112,9 @@ namespace BRALATIA.Framework
         static private void LogToFile(string file, string message)
         {
             string fullfile = Path.Combine(_eventLogDirectory, file);
+            StreamWriter sw = null;
             try
             {
-                StreamWriter sw = null;
                 if (File.Exists(fullfile))
                 {
                     sw = new StreamWriter(fullfile, true);
@@ -128,6 +128,9 @@ namespace BRALATIA.Framework
             }
             catch (Exception)
             {
+                // The writer is closed here too, so a failed write does not keep the file open.
+                if (sw != null)
+                    try { sw.Close(); } catch (Exception) { }
                 return;
             }
         }

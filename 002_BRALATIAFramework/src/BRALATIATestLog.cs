@@ -30,7 +30,7 @@ namespace BRALATIA.Framework
 		{
             DateTime time = DateTime.Now;
             string strFile = 
-                string.Format(@"{0}_{1}{2}{3}_{4}{5}{6}.xml",
+                string.Format(@"{0}_{1}{2:00}{3:00}_{4:00}{5:00}{6:00}.xml",
                 report.Name, time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second);
             strFile = Path.Combine(_baseDirectory, strFile);
             

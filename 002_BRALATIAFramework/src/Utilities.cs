@@ -88,6 +88,7 @@ namespace BRALATIA.Framework
                 {
                     col.Add(keys[i], subKey.GetValue(keys[i]).ToString() + @"\srcsafe.ini");
                 }
+                subKey.Close();
             }
 
             return col;
@@ -144,7 +145,8 @@ namespace BRALATIA.Framework
             if (str == null || str == "") return str;
             byte[] bData = System.Text.Encoding.Unicode.GetBytes(str);
 
-            EncryptData(bData);
+            if (!EncryptData(bData))
+                throw new System.Security.Cryptography.CryptographicException("The data could not be encrypted.");
 
             return Convert.ToBase64String(bData,0,bData.Length);
         }

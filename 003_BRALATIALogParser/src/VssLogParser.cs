@@ -254,9 +254,12 @@ namespace BRALATIA.LogParser
 				HandleEntry(m);
 			}
 
-			// update the modification time and file length with the new changed values
+			// update the modification time and file length with the new changed values. The length
+			// stops at the end of the last whole entry, so an entry still being written is read
+			// again, complete, next time.
 			m_lastModificationTime = m_tmpLastWrite;
-			m_lastFileLength = m_tmpFileLength;
+			int parsed = (mc.Count > 0) ? mc[mc.Count - 1].Index + mc[mc.Count - 1].Length : 0;
+			m_lastFileLength = m_tmpFileLength - Encoding.Default.GetByteCount(journalText.Substring(parsed));
 			return true;
 		}
 
@@ -365,14 +368,14 @@ namespace BRALATIA.LogParser
 					offset = m_lastFileLength;
 
 				fs = File.OpenRead(m_vssJournalFile);
-				// Reads from the saved length to the end of the file. After truncation the offset
-				// is 0 and the whole file is read again. The read buffer length is the file length
-				// minus that offset, for example 5000 - 4200 = 800 bytes.
-				buffer = new byte[fs.Length - offset];
+				// Reads from the saved length to the length found above. After truncation the
+				// offset is 0 and the whole file is read again. The read buffer length is that length
+				// minus the offset, for example 5000 - 4200 = 800 bytes.
+				buffer = new byte[m_tmpFileLength - offset];
 				fs.Position = offset;
 				fs.Read(buffer, 0, buffer.Length);
 				fs.Close();
-				str = Encoding.ASCII.GetString(buffer);
+				str = Encoding.Default.GetString(buffer);
 			}
 			catch
 			{

@@ -193,6 +193,7 @@ namespace BRALATIA.Format
             }
             catch
             {
+                stringWriter = new StringWriter();
             }
 
             // Any style other than "PlainText" uses the HTML default.
@@ -204,8 +205,8 @@ namespace BRALATIA.Format
             {
                 xslTransform = LoadTemplateFromResource("defaultHtmlXslt");
             }
-            // Output from a partly failed file transform may already be in stringWriter, and the
-            // default output is appended after it.
+            // Output from a partly failed file transform was dropped above, so only the default
+            // output is returned.
             xslTransform.Transform(doc, null, stringWriter, null);
 
             return stringWriter.ToString() ;

@@ -38,13 +38,11 @@ namespace BRALATIA.DataStore
 			try{
 				// The schema is written before the data so that both files describe the same
 				// column layout when they are read back by _InitStore.
-				StreamWriter sr = new StreamWriter(m_xmlSchema);
-				m_ds.WriteXmlSchema(sr);
-				sr.Close();
+				using(StreamWriter sr = new StreamWriter(m_xmlSchema))
+					m_ds.WriteXmlSchema(sr);
 
-				StreamWriter sw = new StreamWriter(m_xmlFileName);
-				m_ds.WriteXml(sw);
-				sw.Close();
+				using(StreamWriter sw = new StreamWriter(m_xmlFileName))
+					m_ds.WriteXml(sw);
 			}catch(Exception e){
 				BRALATIAEventLog.WriteEntry("Failed to save data to XmlDatastore: " + _name + ". " + e.Message, System.Diagnostics.EventLogEntryType.Error);
 				return false;//means error occured
@@ -71,7 +69,10 @@ namespace BRALATIA.DataStore
 
 			// On cancel, the name and properties are left unchanged.
 			if(propForm.ShowDialog((IWin32Window)owner) !=  System.Windows.Forms.DialogResult.OK)
+			{
+				propForm.Dispose();
 				return false;
+			}
 			_name = propForm.DataStoreName;
 			// The properties are cleared so that the file path is the only property left.
 			_properties.Clear();
@@ -97,6 +98,7 @@ namespace BRALATIA.DataStore
 						File.Copy(srcFileName, desFileName, true);
 				}
 			}
+			propForm.Dispose();
 			return true;
 		}
 		public override string Validate() 
@@ -206,13 +208,12 @@ namespace BRALATIA.DataStore
 		private string _BuildRegularExpressString(Policy.Query query)
 		{
 			string path = query.Project;
-			string excape = "\\";
-			string subdirPatten = "[/]?";
+			string subdirPatten = "/";
 
-			// The project path goes into the pattern unescaped, with a backslash put in front. For
-			// project "$/Proj" the pattern is "\$/Proj[/]?", which matches the path anywhere in
-			// the string, so "$/Proj/sub" and "$/Project" both match.
-			string patten = excape + path + subdirPatten;
+			// The project path is escaped and anchored at the start, and a separator must follow
+			// it. For project "$/Proj" the pattern is "^\$/Proj/", so "$/Proj/sub" matches and
+			// "$/Project" does not.
+			string patten = "^" + Regex.Escape(path.TrimEnd('/')) + subdirPatten;
 			return patten;
 		}
 		private int _GetActionNumber(string action)
@@ -326,13 +327,11 @@ namespace BRALATIA.DataStore
 				{
 					//Two sentences are important to perform fast serializing and
 					//ensure the relation of the columns
-					StreamReader srReadSchema = new StreamReader(m_xmlSchema);
-					m_ds.ReadXmlSchema(srReadSchema);
-					srReadSchema.Close();
+					using(StreamReader srReadSchema = new StreamReader(m_xmlSchema))
+						m_ds.ReadXmlSchema(srReadSchema);
 
-					StreamReader srRead = new StreamReader(m_xmlFileName);
-					m_ds.ReadXml(srRead);
-					srRead.Close();
+					using(StreamReader srRead = new StreamReader(m_xmlFileName))
+						m_ds.ReadXml(srRead);
 
 					m_dtEntry = m_ds.Tables["Entry"];
 					m_dtJournal=m_ds.Tables["Journal"];
@@ -660,6 +659,7 @@ namespace BRALATIA.DataStore
 			dialog.Description = "Select Datastore File Path";
 			if(System.Windows.Forms.DialogResult.OK == dialog.ShowDialog(this))
 				this.textBoxDataFileName.Text = dialog.SelectedPath;
+			dialog.Dispose();
 		}
 
 		private void buttonOK_Click(object sender, System.EventArgs e)

@@ -1393,8 +1393,10 @@ namespace BRALATIAConfig
 			}
 
 			// The duplicate check runs after every edit, including a cancelled one, so a node
-			// whose default name clashes is still caught.
-			VerifyDuplicateName(node);
+			// whose default name clashes is still caught. An edit confirmed in the editor that it
+			// reopens counts as an update.
+			if(VerifyDuplicateName(node))
+				isNodeUpdated = true;
 
 			UpdateUI();
 			return isNodeUpdated;
@@ -1403,12 +1405,13 @@ namespace BRALATIAConfig
 		/// <summary>
 		/// Compares the node text with its siblings (case-sensitive). If a duplicate exists, OK
 		/// reopens the editor, which checks again. This repeats until the name is unique or the
-		/// user cancels. Cancel removes the node.
+		/// user cancels. Cancel removes the node. Returns true when the reopened editor was
+		/// confirmed.
 		/// </summary>
-		private void VerifyDuplicateName(TreeNode node)
+		private bool VerifyDuplicateName(TreeNode node)
 		{
-			if(null == node) return;
-			if(null == node.Parent) return;
+			if(null == node) return false;
+			if(null == node.Parent) return false;
 			
 			string originalName = node.Text;
 			TreeNode parentNode = node.Parent;
@@ -1459,7 +1462,7 @@ namespace BRALATIAConfig
 						".\n\rPlease use a different name.", 
 						_appTitle, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning))
 					{
-						DoNodeEdit(node);
+						return DoNodeEdit(node);
 					}
 					else
 					{
@@ -1467,6 +1470,7 @@ namespace BRALATIAConfig
 					}
 				}
 			}
+			return false;
 		}
 
 		private void DoNodeAdd(TreeNode nodeParent)
@@ -1497,7 +1501,7 @@ namespace BRALATIAConfig
 					// array is rebuilt from the tree either way.
 					if(!DoNodeEdit(treeViewReports.SelectedNode))
 					{
-						treeViewReports.SelectedNode.Remove();
+						childNode.Remove();
 					}
 					UpdateConfigDatabases();
 					break;
@@ -1519,7 +1523,7 @@ namespace BRALATIAConfig
 					treeViewReports.SelectedNode = nodeParent.Nodes[j];
 					if(!DoNodeEdit(treeViewReports.SelectedNode))
 					{
-						treeViewReports.SelectedNode.Remove();
+						formatNode.Remove();
 					}
 					UpdateConfigFormats();
 					break;
@@ -1537,7 +1541,7 @@ namespace BRALATIAConfig
 					treeViewReports.SelectedNode = nodeParent.Nodes[k];
 					if(!DoNodeEdit(treeViewReports.SelectedNode))
 					{
-						treeViewReports.SelectedNode.Remove();
+						userNode.Remove();
 					}
 					UpdateConfigUsers();
 					break;
@@ -1567,7 +1571,7 @@ namespace BRALATIAConfig
 					treeViewReports.SelectedNode = nodeParent.Nodes[l];
 					if(!DoNodeEdit(treeViewReports.SelectedNode))
 					{
-						treeViewReports.SelectedNode.Remove();
+						reportNode.Remove();
 					}
 					UpdateConfigReports();
 					break;
@@ -1591,7 +1595,7 @@ namespace BRALATIAConfig
 					}
 					else
 					{
-						treeViewReports.SelectedNode.Remove();
+						nodeQuery.Remove();
 					}
 					break;
 			}

@@ -561,10 +561,11 @@ namespace BRALATIAConfig
 		{
 			if (_licenseMgr.LicenseNumber > listViewVSSUsers.Items.Count)
 			{
-				// The default name uses the count before adding, e.g. "new2" when two users exist;
-				// this can clash with an existing name, since it skips the duplicate check in the
-				// label-edit handler.
-				ListViewItem newUser  = listViewVSSUsers.Items.Add("new" + listViewVSSUsers.Items.Count.ToString());				
+				// The default name uses the count before adding, e.g. "new2" when two users exist,
+				// counting on past any name already in the list.
+				int n = listViewVSSUsers.Items.Count;
+				while (DuplicateVssUser(listViewVSSUsers, "new" + n.ToString())) n++;
+				ListViewItem newUser  = listViewVSSUsers.Items.Add("new" + n.ToString());				
 				newUser.Selected = true;
 				newUser.BeginEdit();
 				_dataUpdated = true;

@@ -50,6 +50,8 @@ namespace BRALATIAConfig
 			//
 			InitializeComponent();
       _vssExpEventHandle = new VSSExp.VssExpEventHandler(VssExp_DataSelected);
+      // Closing the window any other way cleans up the explorer as Cancel does.
+      this.Closed += new System.EventHandler(this.buttonCancel_Click);
     }
     #endregion
 

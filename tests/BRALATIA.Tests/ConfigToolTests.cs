@@ -37,17 +37,53 @@ namespace BralatiaTests
 			return list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text + "=" + i.SubItems[1].Text).ToArray();
 		}
 
-		[Fact]
-		public void ToolStartsWithTheConfigurationTreeAndLicenceLock()
+		/// <summary>Starts the tool on the files in _dir, with the plug-ins of the build.</summary>
+		FormConfig StartTool()
 		{
-			// As if started from a folder holding the plug-ins and only a configuration backup.
-			File.Copy(Path.Combine(TestUtil.BinDir, "VSSActionConfig.xml"), Path.Combine(_dir, "VSSActionConfigBackup.xml"));
 			foreach (string[] field in new string[][] { new[] { "_baseDirectory", TestUtil.BinDir },
 				new[] { "_configFile", Path.Combine(_dir, "VSSActionConfig.xml") }, new[] { "_configFileBackup", Path.Combine(_dir, "VSSActionConfigBackup.xml") },
 				new[] { "_licenseFile", Path.Combine(_dir, "VSSActionLicense.xml") } })
 				typeof(FormConfig).GetField(field[0], BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, field[1]);
 			FormConfig form = new FormConfig();
 			Assert.Equal(1, TestUtil.WithMessageBoxesClosed(() => form.Show()));
+			return form;
+		}
+
+		/// <summary>
+		/// Runs the action while a timer hands each modal window that opens to the next answer;
+		/// any window past the last answer is closed.
+		/// </summary>
+		static void Answer(Action action, params Action<Form>[] answers)
+		{
+			int next = 0;
+			Timer timer = new Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate
+			{
+				Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+				if (modal != null && next < answers.Length)
+					answers[next++](modal);
+				else if (modal != null)
+					modal.Close();
+			};
+			timer.Start();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			Assert.Equal(answers.Length, next);
+		}
+
+		[Fact]
+		public void ToolStartsWithTheConfigurationTreeAndLicenceLock()
+		{
+			// As if started from a folder holding the plug-ins and only a configuration backup.
+			File.Copy(Path.Combine(TestUtil.BinDir, "VSSActionConfig.xml"), Path.Combine(_dir, "VSSActionConfigBackup.xml"));
+			FormConfig form = StartTool();
 			Assert.True(File.Exists(Path.Combine(_dir, "VSSActionConfig.xml")));
 			TreeView tree = TestUtil.Find<TreeView>(form, "treeViewReports");
 			Assert.Equal(new[] { "VSS Databases", "Datastores", "Services", "Message Formats", "Recipients", "Reports" },
@@ -57,6 +93,31 @@ namespace BralatiaTests
 			Assert.Contains("SMTP Host=localhost", Rows(TestUtil.Find<ListView>(form, "listViewProperty")));
 			// Without a valid licence no edit or server command is enabled.
 			Assert.All(TestUtil.Find<ToolBar>(form, "toolBarMain").Buttons.Cast<ToolBarButton>().Where(b => b.Tag != null), b => Assert.False(b.Enabled));
+		}
+
+		[Fact]
+		public void NewReportWithATakenNameIsDroppedOrRenamed()
+		{
+			// As after adding two reports and deleting the first.
+			_config.Reports[0].Name = "New Report 2";
+			Assert.True(_config.Save(Path.Combine(_dir, "VSSActionConfig.xml")));
+			FormConfig form = StartTool();
+			TreeNode reports = TestUtil.Find<TreeView>(form, "treeViewReports").Nodes[5];
+			MethodInfo add = typeof(FormConfig).GetMethod("DoNodeAdd", BindingFlags.NonPublic | BindingFlags.Instance);
+			Action<Form> cancel = f => f.DialogResult = DialogResult.Cancel;
+			Func<string[]> names = () => reports.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+
+			// Cancel in the editor and at the duplicate name warning: only the new report goes.
+			Answer(() => add.Invoke(form, new object[] { reports }), cancel, cancel);
+			Assert.Equal(new[] { "New Report 2" }, names());
+
+			// OK at the warning and a new name in the editor it reopens: the new report stays.
+			Answer(() => add.Invoke(form, new object[] { reports }), cancel, f => f.DialogResult = DialogResult.OK, f =>
+			{
+				TestUtil.Find<TextBox>(f, "textBoxName").Text = "New Report 3";
+				TestUtil.Find<Button>(f, "buttonOK").PerformClick();
+			});
+			Assert.Equal(new[] { "New Report 2", "New Report 3" }, names());
 		}
 
 		[Fact]

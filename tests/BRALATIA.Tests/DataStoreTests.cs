@@ -38,6 +38,7 @@ namespace BralatiaTests
 			TestUtil.NewEntry("db2", "$/Proj/other.cs", "Checked in", "alice", Now.AddHours(-2)),
 			TestUtil.NewEntry("db1", "$/Web/page.htm", "Checked in", "bob", Now.AddHours(-2)),
 			TestUtil.NewEntry("db1", "$/Proj/gone.cs", "Deleted", "bob", Now.AddHours(-1)),
+			TestUtil.NewEntry("db1", "$/Project/b.cs", "Checked in", "dave", Now.AddMinutes(-30)),
 			TestUtil.NewEntry("db1", "$/Proj/a.cs", "Checked in", "carol", Now.AddMinutes(-5)) };
 
 		[Fact]
@@ -91,8 +92,28 @@ namespace BralatiaTests
 			Assert.Equal(new[] { "$/Proj/other.cs" }, paths(NewPolicy("db2", "$/", VssAction.All, start, end)));
 			Assert.Equal(new[] { "$/Proj/gone.cs" }, paths(NewPolicy("db1", "$/", VssAction.Deleted, start, end)));
 			Assert.Equal(new[] { "$/Web/page.htm" }, paths(NewPolicy("db1", "$/Web", VssAction.All, start, end)));
+			Assert.Equal(new[] { "$/Proj/a.cs" }, paths(NewPolicy("db1", "$/Proj", VssAction.CheckedIn, start, end)));
 			Assert.Equal(new[] { "$/Proj/old.cs" }, paths(NewPolicy("db1", "$/Proj", VssAction.CheckedIn, Now.AddDays(-4), Now.AddDays(-2))));
 			Assert.Null(BaseDataStore.FilteData(Entries, NewPolicy("db1", "$/", VssAction.All, end, start)));
 		}
+
+		[Fact]
+		public void CreateInstancePassesOverInterfacesInThePlugIn()
+		{
+			Assert.IsType<NoteStore>(BaseDataStore.CreateInstance(typeof(NoteStore).Assembly.Location));
+		}
+	}
+
+	/// <summary>A plug-in's own interface, declared before its datastore.</summary>
+	public interface INoted { }
+
+	public class NoteStore : BaseDataStore
+	{
+		public override bool Connect() { return true; }
+		public override bool Update() { return true; }
+		public override void DisConnect() { }
+		public override void CacheData(Entry[] entryData, ParserInfo info) { }
+		public override Entry[] QueryData(Policy policy) { return null; }
+		public override ParserInfo GetParserInfo(string VssName) { return null; }
 	}
 }

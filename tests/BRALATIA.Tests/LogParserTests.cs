@@ -72,6 +72,31 @@ namespace BralatiaTests
 		}
 
 		[Fact]
+		public void EntryStillBeingWrittenIsReadOnceComplete()
+		{
+			string journal = Path.Combine(TestUtil.TempDir(), "journal.txt");
+			string second = TestUtil.JournalEntry("$/Proj/b.cs", 2, "bob", "Checked in", "later");
+			File.WriteAllText(journal, TestUtil.JournalEntry("$/Proj/a.cs", 1, "alice", "Checked in", null) + second.Substring(0, 20));
+			VssLogParser parser = NewParser(journal, "1");
+			Assert.True(parser.Init());
+			Assert.True(parser.Start());
+			try
+			{
+				Tick(parser);
+				File.AppendAllText(journal, second.Substring(20));
+				Tick(parser);
+				Assert.Equal(2, _received.Count);
+				Assert.Equal("$/Proj/b.cs", _received[1][0].Path);
+				Assert.Equal("later", _received[1][0].Comment);
+			}
+			finally
+			{
+				parser.Stop();
+				parser.UnInit();
+			}
+		}
+
+		[Fact]
 		public void InitFailsForMissingJournalOrBadInterval()
 		{
 			string dir = TestUtil.TempDir();

@@ -54,6 +54,33 @@ namespace BralatiaTests
 		}
 
 		[Fact]
+		public void InitWithoutABaseDirectoryUsesTheWorkingFolder()
+		{
+			Assert.True(TestUtil.ValidConfig(_dir).Save(Path.Combine(_dir, "VSSActionConfig.xml")));
+			// A new application domain, where BaseDirectory has never been set.
+			AppDomain domain = AppDomain.CreateDomain("service", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				domain.SetData("dir", _dir);
+				domain.DoCallBack(InitInTheWorkingFolder);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+			Assert.Contains("Invalid license file. Please import valid license file.", EventLog());
+		}
+
+		static void InitInTheWorkingFolder()
+		{
+			string dir = (string)AppDomain.CurrentDomain.GetData("dir");
+			BRALATIAEventLog.UseLogFile = true;
+			BRALATIAEventLog.EventLogDirectory = dir;
+			Directory.SetCurrentDirectory(dir);
+			new BralatiaApp().Init();
+		}
+
+		[Fact]
 		public void StartBeforeInitFails()
 		{
 			Assert.False(new BralatiaApp().Start());
@@ -75,6 +102,8 @@ namespace BralatiaTests
 			Assert.True(config.Updated);
 			Assert.Equal(1011, BralatiaConfig.NextUserID);
 			Assert.Equal("c@d.com", config.GetEmailFronUserId(1010));
+			File.WriteAllText(file, "<vssaction.configuration><vssdatabase name=\"db1\" /></vssaction.configuration>");
+			Assert.Equal("", BralatiaConfig.Load(file).GetSrciniFile("db1"));
 		}
 
 		[Fact]
@@ -94,6 +123,38 @@ namespace BralatiaTests
 			Assert.Equal("No datastore is configured", config.ValidateConfiguration(_dir));
 			config.VssDatabases = new Database[0];
 			Assert.Equal("No VSS database is configured.", config.ValidateConfiguration(_dir));
+		}
+
+		[Fact]
+		public void ValidateConfigurationReportsAnEarlierPlugInsError()
+		{
+			BralatiaConfig config = TestUtil.ValidConfig(_dir);
+			Database first = new Database();
+			first.Name = "db0";
+			first.Assembly = config.VssDatabases[0].Assembly;
+			first.Properties = new KeyPair[] { TestUtil.Prop("Journal File", Path.Combine(_dir, "old.txt")), TestUtil.Prop("Event Scan Interval", "1") };
+			config.VssDatabases = new Database[] { first, config.VssDatabases[0] };
+			Assert.Equal("Journal path \"" + Path.Combine(_dir, "old.txt") + "\" does not exist.", config.ValidateConfiguration(_dir));
+			config.VssDatabases = new Database[] { config.VssDatabases[1] };
+			MessageFormat text = new MessageFormat();
+			text.Name = "text";
+			text.Assembly = config.MessageFormats[0].Assembly;
+			text.Properties = new KeyPair[] { TestUtil.Prop("Text Style", "PlainText"), TestUtil.Prop("Template File", Path.Combine(_dir, "report.xsl")) };
+			config.MessageFormats = new MessageFormat[] { text, config.MessageFormats[0] };
+			Assert.Equal("Template file does not exist.", config.ValidateConfiguration(_dir));
+		}
+
+		[Fact]
+		public void SaveLeavesTheFileAsItWasWhenWritingFails()
+		{
+			string file = Path.Combine(_dir, "VSSActionConfig.xml");
+			BralatiaConfig config = TestUtil.ValidConfig(_dir);
+			Assert.True(config.Save(file));
+			string saved = File.ReadAllText(file);
+			// A name cut off in the middle of a character.
+			config.Users[0].LastName = "Lee \uD83D";
+			Assert.False(config.Save(file));
+			Assert.Equal(saved, File.ReadAllText(file));
 		}
 
 		[Fact]

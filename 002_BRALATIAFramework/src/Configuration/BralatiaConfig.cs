@@ -258,11 +258,13 @@ namespace BRALATIA.Framework.Configuration
 			FileStream s = null;
 			try
 			{
-				// FileMode.Create truncates the existing file before serializing, so a
-				// serialization error leaves a partial or empty file on disk.
-				s = new FileStream(configFile, FileMode.Create, FileAccess.Write, FileShare.None );
+				// The configuration is serialized in memory first, so a serialization error leaves
+				// the file on disk as it was.
+				MemoryStream m = new MemoryStream();
 				XmlSerializer serializer = new XmlSerializer( typeof(BralatiaConfig) );
-				serializer.Serialize( s, this );
+				serializer.Serialize( m, this );
+				s = new FileStream(configFile, FileMode.Create, FileAccess.Write, FileShare.None );
+				m.WriteTo( s );
 			}
 			catch( Exception err )
 			{
@@ -472,9 +474,8 @@ namespace BRALATIA.Framework.Configuration
 				return errorMessage;
 			}
 
-			// Each iteration overwrites errorMessage, so a non-empty Validate result from an
-			// earlier database is lost unless it came from the last one. Only an exception stops
-			// the loop.
+			// The loop stops at the first database whose Validate result is not empty, or at the
+			// first exception.
 			for( int i=0; i< this.VssDatabases.Length; i++ )
 			{				
 				try
@@ -484,6 +485,8 @@ namespace BRALATIA.Framework.Configuration
 					bp.Name = this.VssDatabases[i].Name;
 					bp.Properties = KeyPair.ToCollection( this.VssDatabases[i].Properties );
 					errorMessage = bp.Validate();
+					if( !errorMessage.Equals("") )
+						break;
 				}
 				catch( Exception err )
 				{
@@ -508,8 +511,7 @@ namespace BRALATIA.Framework.Configuration
 			}
 
 			
-			// Same rule as for parsers: only the last service's Validate result or the first
-			// exception is returned.
+			// Same rule as for parsers: the first error or exception stops the loop.
 			for( int i=0; i< this.Services.Length; i++ )
 			{
 				try
@@ -519,6 +521,8 @@ namespace BRALATIA.Framework.Configuration
 					bs.Name = this.Services[i].Name;
 					bs.Properties = KeyPair.ToCollection( this.Services[i].Properties );
 					errorMessage = bs.Validate();
+					if( !errorMessage.Equals("") )
+						break;
 				}
 				catch( Exception err )
 				{
@@ -541,8 +545,7 @@ namespace BRALATIA.Framework.Configuration
 				return errorMessage;
 			}
 
-			// Same rule: only the last format's Validate result or the first exception is
-			// returned.
+			// Same rule: the first error or exception stops the loop.
 			for( int i=0; i< MessageFormats.Length; i++ )
 			{	
 				try
@@ -552,6 +555,8 @@ namespace BRALATIA.Framework.Configuration
 					bf.Name = MessageFormats[i].Name;
 					bf.Properties = KeyPair.ToCollection( MessageFormats[i].Properties );
 					errorMessage = bf.Validate();
+					if( !errorMessage.Equals("") )
+						break;
 				}
 				catch( Exception err )
 				{

@@ -79,7 +79,7 @@ namespace BRALATIA.Framework.Configuration
         {
             get
             {
-                for (int i = 0; i < Properties.Length; i++)
+                for (int i = 0; Properties != null && i < Properties.Length; i++)
                 {
                     KeyPair p = Properties[i];
                     if (string.Compare(p.Name, name) == 0)
@@ -384,11 +384,12 @@ namespace BRALATIA.Framework.Configuration
         {
             int dueTime = 0;
             int now = 0;
+            DateTime current = DateTime.Now;
 
             switch (Frequency)
             {
                 case ReportFrequency.Daily:
-                    now = 3600 * DateTime.Now.Hour + 60 * DateTime.Now.Minute + DateTime.Now.Second;
+                    now = 3600 * current.Hour + 60 * current.Minute + current.Second;
                     if (now < Time)
                     {
                         dueTime = Time - now;
@@ -400,8 +401,8 @@ namespace BRALATIA.Framework.Configuration
                     break;
 
                 case ReportFrequency.Weekly:
-                    now = 3600 * DateTime.Now.Hour + 60 * DateTime.Now.Minute + DateTime.Now.Second;
-                    now += SecondsInDay * (int)DateTime.Now.DayOfWeek;
+                    now = 3600 * current.Hour + 60 * current.Minute + current.Second;
+                    now += SecondsInDay * (int)current.DayOfWeek;
                     int time = SecondsInDay * Day + Time;
                     if (now < time)
                     {

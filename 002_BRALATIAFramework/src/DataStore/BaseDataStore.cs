@@ -185,7 +185,9 @@ namespace BRALATIA.Framework.DataStore
         private static string __BuildRegularExpressString(Policy.Query query)
         {
             string proj = query.Project;
-            string expstr = Regex.Escape(proj) + "[/]?";
+            // Anchored at the start and ended by a separator, so only the project's own items and
+            // subprojects match, and not a sibling whose name begins with the same text.
+            string expstr = "^" + Regex.Escape(proj.TrimEnd('/')) + "/";
             return expstr;
         }
 
@@ -225,15 +227,16 @@ namespace BRALATIA.Framework.DataStore
                 foreach (Type t in types)
                 {
                     if (BaseDataStoreFullName != t.FullName
-                        && t.BaseType.FullName == BaseDataStoreFullName)
+                        && t.BaseType != null && t.BaseType.FullName == BaseDataStoreFullName)
                     {
                         instance = (BaseDataStore)Activator.CreateInstance(t);
                         break;
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
             finally
             {

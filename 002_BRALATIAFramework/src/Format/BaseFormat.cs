@@ -107,15 +107,16 @@ namespace BRALATIA.Framework.Format
                 foreach (Type t in types)
                 {
                     if (BaseFullName != t.FullName
-                        && t.BaseType.FullName == BaseFullName)
+                        && t.BaseType != null && t.BaseType.FullName == BaseFullName)
                     {
                         instance = (BaseFormat)Activator.CreateInstance(t);
                         break;
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
             finally
             {

@@ -150,15 +150,16 @@ namespace BRALATIA.Framework.Parsers
                 foreach (Type t in types)
                 {
                     if (BaseFullName != t.FullName
-                        && t.BaseType.FullName == BaseFullName)
+                        && t.BaseType != null && t.BaseType.FullName == BaseFullName)
                     {
                         instance = (BaseParser)Activator.CreateInstance(t);
                         break;
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
             finally
             {

@@ -86,15 +86,16 @@ namespace BRALATIA.Framework.Services
                 foreach (Type t in types)
                 {
                     if (BaseFullName != t.FullName
-                        && t.BaseType.FullName == BaseFullName)
+                        && t.BaseType != null && t.BaseType.FullName == BaseFullName)
                     {
                         instance = (BaseService)Activator.CreateInstance(t);
                         break;
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
             finally
             {
