@@ -520,7 +520,7 @@ namespace BRALATIA.Framework
 					BaseFormat fp = ((BaseFormat)_formatProviders.Get( data.report.MessageFormat));
 					if( sp != null && fp != null)
 					{
-						sp.SendReport( data.report, (Entry[])data.data, fp );
+						sp.SendReport( data.report, data.data, fp );
 					}
 				}	
 			}

@@ -178,9 +178,8 @@ namespace BRALATIA.Framework
             if (result)
                 result = CryptDeriveKey(hProv, CALG_RC4, hHash, CRYPT_EXPORTABLE, ref hSessionKey);
             
-            int len = data.Length;
-            uint dwLen = (uint)len;
-            uint dwBufLen = (uint)len;
+            uint dwLen = (uint)data.Length;
+            uint dwBufLen = dwLen;
             if (result)
                 result = CryptEncrypt(hSessionKey, IntPtr.Zero, true, 0, data, ref dwLen, dwBufLen);
             if (hProv!=IntPtr.Zero)

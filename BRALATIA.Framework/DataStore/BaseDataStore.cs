@@ -97,10 +97,7 @@ namespace BRALATIA.Framework.DataStore
             Regex[] exps = new Regex[policy.Queries.Length];
             for (int i = 0; i < policy.Queries.Length; i++)
             {
-                Policy.Query q = policy.Queries[i];
-                string exp = __BuildRegularExpressString(q);
-                Regex re = new Regex(exp, RegexOptions.IgnoreCase);
-                exps[i] = re;
+                exps[i] = new Regex(__BuildRegularExpressString(policy.Queries[i]), RegexOptions.IgnoreCase);
             }
             
             // filte data according the policy
@@ -161,8 +158,8 @@ namespace BRALATIA.Framework.DataStore
                 return false;
             }
 
-            int vae = VssActionString.StringToAction(action);
-            if ((vae & q.Event) == 0)
+            int actionNumber = VssActionString.StringToAction(action);
+            if ((actionNumber & q.Event) == 0)
             {
                 return false;
             }
@@ -184,11 +181,9 @@ namespace BRALATIA.Framework.DataStore
         /// <returns></returns>
         private static string __BuildRegularExpressString(Policy.Query query)
         {
-            string proj = query.Project;
             // Anchored at the start and ended by a separator, so only the project's own items and
             // subprojects match, and not a sibling whose name begins with the same text.
-            string expstr = "^" + Regex.Escape(proj.TrimEnd('/')) + "/";
-            return expstr;
+            return "^" + Regex.Escape(query.Project.TrimEnd('/')) + "/";
         }
 
         public string Description
@@ -237,9 +232,6 @@ namespace BRALATIA.Framework.DataStore
             catch (Exception ex)
             {
                 BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
-            }
-            finally
-            {
             }
             return instance;
         }

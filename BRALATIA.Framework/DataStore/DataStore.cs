@@ -26,20 +26,20 @@ namespace BRALATIA.Framework.DataStore
 	  /// its value also contains every lower bit.
 	  /// </summary>
 	  private static ActionPair[] _actions = new ActionPair[] {
-																new ActionPair("Checked in", 1),
-																new ActionPair("Rolled back", 2),
-																new ActionPair("Copied", 4),
-																new ActionPair("Moved", 8),
-																new ActionPair("Renamed", 16),
-																new ActionPair("Shared", 32),
-																new ActionPair("Labeled", 64),
-																new ActionPair("Added", 128),
-																new ActionPair("Created", 256),
-																new ActionPair("Deleted", 512),
-																new ActionPair("Destroyed", 1024),
-																new ActionPair("Purged", 2048),
-																new ActionPair("Recovered", 4096),
-																new ActionPair("All", 1342177279)
+																new ActionPair("Checked in", (int)VssAction.CheckedIn),
+																new ActionPair("Rolled back", (int)VssAction.Rolledback),
+																new ActionPair("Copied", (int)VssAction.Copied),
+																new ActionPair("Moved", (int)VssAction.Moved),
+																new ActionPair("Renamed", (int)VssAction.Renamed),
+																new ActionPair("Shared", (int)VssAction.Shared),
+																new ActionPair("Labeled", (int)VssAction.Labeled),
+																new ActionPair("Added", (int)VssAction.Added),
+																new ActionPair("Created", (int)VssAction.Created),
+																new ActionPair("Deleted", (int)VssAction.Deleted),
+																new ActionPair("Destroyed", (int)VssAction.Destroyed),
+																new ActionPair("Purged", (int)VssAction.Purged),
+																new ActionPair("Recovered", (int)VssAction.Recovered),
+																new ActionPair("All", (int)VssAction.All)
 															};
 
 	  /// <summary>
@@ -53,7 +53,7 @@ namespace BRALATIA.Framework.DataStore
 
 		 for (int n = 0; n < _actions.Length; n++)
 		 {
-			// Each entry is reported only when all of its bits are set; 1342177279 lists every
+			// Each entry is reported only when all of its bits are set; VssAction.All lists every
 			// action followed by "All". Trim removes only whitespace, so the last "; " keeps its
 			// semicolon, e.g. 5 gives "Checked in; Copied;".
 			if ((actions & _actions[n].Value) == _actions[n].Value)
@@ -75,7 +75,7 @@ namespace BRALATIA.Framework.DataStore
 
 		 // The check comes first because the loop would otherwise return "Checked in", whose bit
 		 // is set in this mask.
-		 if(action == 1342177279)
+		 if(action == (int)VssAction.All)
 		 {
 			return "All";
 		 }
@@ -98,8 +98,8 @@ namespace BRALATIA.Framework.DataStore
 	  /// </summary>
 	  public static int StringToAction(string action)
 	  {
-		 // Null or blank input gives 0, while unmatched text gives 1073741824, so callers can tell
-		 // the two apart.
+		 // Null or blank input gives 0, while unmatched text gives VssAction.Unknown, so callers
+		 // can tell the two apart.
 		 if (action == null || action.Trim() == "")
 			return 0;
 
@@ -113,7 +113,7 @@ namespace BRALATIA.Framework.DataStore
 			}
 		 }
 
-		 return 1073741824;
+		 return (int)VssAction.Unknown;
 	  }
    }
 

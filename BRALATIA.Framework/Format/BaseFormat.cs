@@ -118,9 +118,6 @@ namespace BRALATIA.Framework.Format
             {
                 BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
-            finally
-            {
-            }
             return instance;
         }
 	}

@@ -161,9 +161,6 @@ namespace BRALATIA.Framework.Parsers
             {
                 BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
-            finally
-            {
-            }
             return instance;
         }
 

@@ -97,9 +97,6 @@ namespace BRALATIA.Framework.Services
             {
                 BRALATIAEventLog.WriteEntry("Failed to load " + assemblyName + ". " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
-            finally
-            {
-            }
             return instance;
         }
 	}
