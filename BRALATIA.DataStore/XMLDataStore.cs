@@ -125,8 +125,7 @@ namespace BRALATIA.DataStore
 		public override Entry[] QueryData(Policy PolicyInfo)
 		{
 			BRALATIADebugLog.Log("XmlDataStore QueryData");
-			Entry[] data = _FilterEntryTable(PolicyInfo);
-			return data;
+			return _FilterEntryTable(PolicyInfo);
 		}
 		public override ParserInfo GetParserInfo(string VssName)
 		{
@@ -135,11 +134,9 @@ namespace BRALATIA.DataStore
 			// The first journal row with the same name (case-sensitive) is used. If none matches,
 			// info keeps its defaults and Name stays unset.
 			foreach(DataRow dr in m_dtJournal.Rows) {
-				string vssNAme1 = (string)dr["VssName"];
-				if(vssNAme1 == VssName) {
+				if((string)dr["VssName"] == VssName) {
 					info.Name = VssName;
 					Console.WriteLine(dr["FileLength"]);
-					long len = (long)dr["FileLength"];
 					Console.WriteLine(dr["ModificationTime"]);
 					info.RawDataLength = (long)dr["FileLength"];
 					info.UpdateTime = (DateTime)dr["ModificationTime"];
@@ -190,11 +187,11 @@ namespace BRALATIA.DataStore
 			// path tested.
 			if(vssName != q.VssDatabase.ToLower()) 
 				return false;
-			int EifAction = _GetActionNumber(action);
+			int actionNumber = _GetActionNumber(action);
 
 			// The query's Event is a bit mask, and the row passes when its action's bit is set in
 			// it. An action that maps to 0 never passes.
-			if((EifAction &  q.Event) == 0)
+			if((actionNumber &  q.Event) == 0)
 				return false;
 
 			// An exact, case-insensitive path match is accepted before the regular expression is
@@ -207,14 +204,10 @@ namespace BRALATIA.DataStore
 		}
 		private string _BuildRegularExpressString(Policy.Query query)
 		{
-			string path = query.Project;
-			string subdirPatten = "/";
-
 			// The project path is escaped and anchored at the start, and a separator must follow
 			// it. For project "$/Proj" the pattern is "^\$/Proj/", so "$/Proj/sub" matches and
 			// "$/Project" does not.
-			string patten = "^" + Regex.Escape(path.TrimEnd('/')) + subdirPatten;
-			return patten;
+			return "^" + Regex.Escape(query.Project.TrimEnd('/')) + "/";
 		}
 		private int _GetActionNumber(string action)
 		{
@@ -225,7 +218,6 @@ namespace BRALATIA.DataStore
 		{
 	        
 			ArrayList a = new ArrayList();
-			DateTime d1 = PolicyInfo.StartTime;
 
 			// A reversed range gives null rather than an empty array, so callers must check for
 			// both.
@@ -240,10 +232,7 @@ namespace BRALATIA.DataStore
 				i < PolicyInfo.Queries.Length;
 				i++) 
 			{
-				Policy.Query query = PolicyInfo.Queries[i];
-				string pat = _BuildRegularExpressString(query);
-				Regex exp = new Regex(pat, RegexOptions.IgnoreCase);
-				exps[i] = exp;
+				exps[i] = new Regex(_BuildRegularExpressString(PolicyInfo.Queries[i]), RegexOptions.IgnoreCase);
 			}
 
 
@@ -259,7 +248,7 @@ namespace BRALATIA.DataStore
 				//as all the data in the table are sorted by date
 				//if we encounter a item with date less than abject date
 				//The search should be terminated to avoid unnecessary process of the rest of item.
-				if( d < d1)
+				if( d < PolicyInfo.StartTime)
 					break;
 
 				//test whether this item meets all the requirement of policy
@@ -464,8 +453,7 @@ namespace BRALATIA.DataStore
 		    // The match is case-sensitive and updates at most one row. Otherwise a new row is
 		    // added, so each name keeps a single journal row.
 		    foreach(DataRow dr in dt.Rows) {
-			    string vssNAme1 = (string)dr["VssName"];
-			    if(vssNAme1 == infoData.Name) {
+			    if((string)dr["VssName"] == infoData.Name) {
 				    dr["ModificationTime"] = infoData.UpdateTime;
 				    dr["FileLength"] = infoData.RawDataLength;
 				    isExist = true;
