@@ -16,11 +16,11 @@ namespace BRALATIA.Format
 	public class FormProperties : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Label label3;
-		private System.Windows.Forms.Label labelVssName;
+		private System.Windows.Forms.Label labelName;
 		private System.Windows.Forms.Button buttonCancel;
 		private System.Windows.Forms.Button buttonOK;
-		private System.Windows.Forms.Label labelJournalPath;
-        private System.Windows.Forms.ComboBox comboBoxTestStyle;
+		private System.Windows.Forms.Label labelTemplateFile;
+        private System.Windows.Forms.ComboBox comboBoxTextStyle;
 		private System.Windows.Forms.TextBox textBoxName;
         private System.Windows.Forms.TextBox textBoxTemplateFile;
         private System.Windows.Forms.Button buttonTemplateFile;
@@ -61,28 +61,28 @@ namespace BRALATIA.Format
 		/// </summary>
 		private void InitializeComponent()
 		{
-            this.comboBoxTestStyle = new System.Windows.Forms.ComboBox();
+            this.comboBoxTextStyle = new System.Windows.Forms.ComboBox();
             this.label3 = new System.Windows.Forms.Label();
             this.textBoxTemplateFile = new System.Windows.Forms.TextBox();
-            this.labelVssName = new System.Windows.Forms.Label();
+            this.labelName = new System.Windows.Forms.Label();
             this.buttonCancel = new System.Windows.Forms.Button();
             this.buttonOK = new System.Windows.Forms.Button();
             this.buttonTemplateFile = new System.Windows.Forms.Button();
-            this.labelJournalPath = new System.Windows.Forms.Label();
+            this.labelTemplateFile = new System.Windows.Forms.Label();
             this.textBoxName = new System.Windows.Forms.TextBox();
             this.buttonPreview = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
-            // comboBoxTestStyle
+            // comboBoxTextStyle
             // 
-            this.comboBoxTestStyle.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.comboBoxTestStyle.Items.AddRange(new object[] {
+            this.comboBoxTextStyle.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.comboBoxTextStyle.Items.AddRange(new object[] {
             "HTML",
             "PlainText"});
-            this.comboBoxTestStyle.Location = new System.Drawing.Point(104, 48);
-            this.comboBoxTestStyle.Name = "comboBoxTestStyle";
-            this.comboBoxTestStyle.Size = new System.Drawing.Size(288, 21);
-            this.comboBoxTestStyle.TabIndex = 3;
+            this.comboBoxTextStyle.Location = new System.Drawing.Point(104, 48);
+            this.comboBoxTextStyle.Name = "comboBoxTextStyle";
+            this.comboBoxTextStyle.Size = new System.Drawing.Size(288, 21);
+            this.comboBoxTextStyle.TabIndex = 3;
             // 
             // label3
             // 
@@ -100,13 +100,13 @@ namespace BRALATIA.Format
             this.textBoxTemplateFile.TabIndex = 5;
             this.textBoxTemplateFile.Text = "";
             // 
-            // labelVssName
+            // labelName
             // 
-            this.labelVssName.Location = new System.Drawing.Point(16, 16);
-            this.labelVssName.Name = "labelVssName";
-            this.labelVssName.Size = new System.Drawing.Size(80, 16);
-            this.labelVssName.TabIndex = 0;
-            this.labelVssName.Text = "Name:";
+            this.labelName.Location = new System.Drawing.Point(16, 16);
+            this.labelName.Name = "labelName";
+            this.labelName.Size = new System.Drawing.Size(80, 16);
+            this.labelName.TabIndex = 0;
+            this.labelName.Text = "Name:";
             // 
             // buttonCancel
             // 
@@ -137,13 +137,13 @@ namespace BRALATIA.Format
             this.buttonTemplateFile.Text = "...";
             this.buttonTemplateFile.Click += new System.EventHandler(this.buttonTemplateFile_Click);
             // 
-            // labelJournalPath
+            // labelTemplateFile
             // 
-            this.labelJournalPath.Location = new System.Drawing.Point(16, 80);
-            this.labelJournalPath.Name = "labelJournalPath";
-            this.labelJournalPath.Size = new System.Drawing.Size(80, 16);
-            this.labelJournalPath.TabIndex = 4;
-            this.labelJournalPath.Text = "Template File:";
+            this.labelTemplateFile.Location = new System.Drawing.Point(16, 80);
+            this.labelTemplateFile.Name = "labelTemplateFile";
+            this.labelTemplateFile.Size = new System.Drawing.Size(80, 16);
+            this.labelTemplateFile.TabIndex = 4;
+            this.labelTemplateFile.Text = "Template File:";
             // 
             // textBoxName
             // 
@@ -171,13 +171,13 @@ namespace BRALATIA.Format
             this.Controls.Add(this.buttonPreview);
             this.Controls.Add(this.textBoxName);
             this.Controls.Add(this.textBoxTemplateFile);
-            this.Controls.Add(this.comboBoxTestStyle);
+            this.Controls.Add(this.comboBoxTextStyle);
             this.Controls.Add(this.label3);
-            this.Controls.Add(this.labelVssName);
+            this.Controls.Add(this.labelName);
             this.Controls.Add(this.buttonCancel);
             this.Controls.Add(this.buttonOK);
             this.Controls.Add(this.buttonTemplateFile);
-            this.Controls.Add(this.labelJournalPath);
+            this.Controls.Add(this.labelTemplateFile);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
@@ -210,11 +210,11 @@ namespace BRALATIA.Format
         {
             get
             {
-                return this.comboBoxTestStyle.Text.Trim();
+                return this.comboBoxTextStyle.Text.Trim();
             }
             set
             {
-                this.comboBoxTestStyle.Text = value;
+                this.comboBoxTextStyle.Text = value;
             }
         }
 

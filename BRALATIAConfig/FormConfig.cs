@@ -1259,18 +1259,18 @@ namespace BRALATIAConfig
 			{
 				case TagType.DataStore:
 					DataStore dataStore = (DataStore)tag.ConfigData;
-					BaseDataStore dataStoreFormatter = 
+					BaseDataStore baseDataStore = 
 						(BaseDataStore)tag.ObjectData;
-					if(null != dataStoreFormatter)
+					if(null != baseDataStore)
 					{
-						dataStoreFormatter.Name = node.Text;
-						dataStoreFormatter.Properties = 
+						baseDataStore.Name = node.Text;
+						baseDataStore.Properties = 
 							KeyPair.ToCollection(dataStore.Properties);
-						if(dataStoreFormatter.ConfigProperties(this))
+						if(baseDataStore.ConfigProperties(this))
 						{
-							dataStore.Name = dataStoreFormatter.Name;
+							dataStore.Name = baseDataStore.Name;
 							dataStore.Properties = 
-								KeyPair.FromCollection(dataStoreFormatter.Properties);
+								KeyPair.FromCollection(baseDataStore.Properties);
 							node.Text = dataStore.Name;
 							listViewProperty.ClearItems();
 							listViewProperty.PopulateDataStoreView(dataStore);
@@ -1855,19 +1855,16 @@ namespace BRALATIAConfig
 					addItemText = "Add VSS Database";
 					break;
 				case TagType.Database:
-					Database database = (Database)tagData.ConfigData;
 					removeItemText = "Remove VSS Database";
 					updateItemText = "Update VSS Database";
 					break;
 				case TagType.Service:
-					Service service = (Service)tagData.ConfigData;
 					updateItemText = "Update Service";
 					break;
 				case TagType.MessageFormats:
 					addItemText = "Add Message Format";
 					break;
 				case TagType.MessageFormat:
-					MessageFormat messageFormat = (MessageFormat)tagData.ConfigData;
 					updateItemText = "Update Message Format";
 					break;
 				case TagType.Users:
@@ -1881,7 +1878,6 @@ namespace BRALATIAConfig
 					addItemText = "Add Report";
 					break;
 				case TagType.Report:
-					Report report = (Report)tagData.ConfigData;
 					addItemText = "Add Query";
 					removeItemText = "Remove Report";
 					updateItemText = "Update Report";

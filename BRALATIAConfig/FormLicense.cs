@@ -238,7 +238,7 @@ namespace BRALATIAConfig
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "License Information";
-			this.Load += new System.EventHandler(this.FormAbout_Load);
+			this.Load += new System.EventHandler(this.FormLicense_Load);
 			this.groupBox1.ResumeLayout(false);
 			this.groupBox2.ResumeLayout(false);
 			this.ResumeLayout(false);
@@ -278,7 +278,7 @@ namespace BRALATIAConfig
 			}
 		}
 
-		private void FormAbout_Load(object sender, System.EventArgs e)
+		private void FormLicense_Load(object sender, System.EventArgs e)
 		{
 			_licenseMgr = new BRALATIA.Framework.LicenseMgr(_licenseFile);
 			_licenseMgr.HandleMagicToken(_baseDllFile);

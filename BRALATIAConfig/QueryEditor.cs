@@ -498,7 +498,7 @@ namespace BRALATIAConfig
     }
     #endregion
 
-    #region listViewAcion_ItemCheck
+    #region listViewAction_ItemCheck
     // Check all checkboxes if All checkbox is checked.
     private void listViewAction_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
     {
