@@ -202,13 +202,6 @@ namespace BRALATIA.DataStore
 			//check match with regular expression
 			return exp.IsMatch(path);
 		}
-		private string _BuildRegularExpressString(Policy.Query query)
-		{
-			// The project path is escaped and anchored at the start, and a separator must follow
-			// it. For project "$/Proj" the pattern is "^\$/Proj/", so "$/Proj/sub" matches and
-			// "$/Project" does not.
-			return "^" + Regex.Escape(query.Project.TrimEnd('/')) + "/";
-		}
 		private int _GetActionNumber(string action)
 		{
 			return VssActionString.StringToAction(action);
@@ -232,7 +225,9 @@ namespace BRALATIA.DataStore
 				i < PolicyInfo.Queries.Length;
 				i++) 
 			{
-				exps[i] = new Regex(_BuildRegularExpressString(PolicyInfo.Queries[i]), RegexOptions.IgnoreCase);
+				// The pattern is BaseDataStore's: for project "$/Proj" it is "^\$/Proj/", so
+				// "$/Proj/sub" matches and "$/Project" does not.
+				exps[i] = new Regex(__BuildRegularExpressString(PolicyInfo.Queries[i]), RegexOptions.IgnoreCase);
 			}
 
 

@@ -179,7 +179,7 @@ namespace BRALATIA.Framework.DataStore
         /// </summary>
         /// <param name="query"></param>
         /// <returns></returns>
-        private static string __BuildRegularExpressString(Policy.Query query)
+        protected static string __BuildRegularExpressString(Policy.Query query)
         {
             // Anchored at the start and ended by a separator, so only the project's own items and
             // subprojects match, and not a sibling whose name begins with the same text.
